@@ -19,6 +19,7 @@ namespace WiFiSensorCloudAPITest.Tests
             ExpandoObject summary = "{\"name\":\"Lab\",\"unit\":{\"symbol\":\"C\"},\"count\":2}".ToExpando();
             Assert.Equal("{\"name\": \"Lab\",\"unit\": {\"symbol\": \"C\"},\"count\": 2}", summary.ToJson());
             Assert.Equal("{name: \"Lab\",unit: {\"symbol\":\"C\"},count: 2}", summary.Flatten());
+            Assert.Equal("{\"channels\": [{\"label\": \"T\"}]}", "{\"channels\":[{\"label\":\"T\"}]}".ToExpando().ToJson());
         }
     }
 }

@@ -79,13 +79,13 @@ namespace WiFiSensorCloudAPITest.Tests
         {
             api.login(Email, Password);
             string mac = LabSensor().MACAddress;
-            Assert.True(api.updateDeviceName(mac, "Freezer"));
+            Assert.True(api.updateDeviceName(mac, "Kühlraum"));
             Assert.True(api.updateDeviceSampleRate(mac, 600));
             Assert.True(api.updateDeviceTransmissionPeriod(mac, 3600));
             Assert.True(api.applyDeviceSettings(mac));
 
             WSC_Device changed = LabSensor();
-            Assert.Equal(("Freezer", 600, 3600), (changed.name, changed.sampleRate, changed.transmissionPeriod));
+            Assert.Equal(("Kühlraum", 600, 3600), (changed.name, changed.sampleRate, changed.transmissionPeriod));
             Assert.False(api.updateDeviceName("00:00:00:00:00:00", "Nobody"));
         }
 

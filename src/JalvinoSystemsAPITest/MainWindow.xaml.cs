@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Annotations;
@@ -201,21 +202,21 @@ namespace WiFiSensorCloudAPITest
             else success = false;
 
             // Then apply the Sample Rate
-            if (apiClient.updateDeviceSampleRate(selectedDevice.MACAddress, (int)Combo_SampleRate.SelectedValue))
+            if (apiClient.updateDeviceSampleRate(selectedDevice.MACAddress, (int)Combo_SampleRate.SelectedValue) && success)
             {
                 success = true;
             }
             else success = false;
 
             // Then apply the Transmission Period
-            if (apiClient.updateDeviceTransmissionPeriod(selectedDevice.MACAddress, (int)Combo_TxPeriod.SelectedValue))
+            if (apiClient.updateDeviceTransmissionPeriod(selectedDevice.MACAddress, (int)Combo_TxPeriod.SelectedValue) && success)
             {
                 success = true;
             }
             else success = false;
 
             // Then now we have to apply those settings to the device
-            if (apiClient.applyDeviceSettings(selectedDevice.MACAddress))
+            if (apiClient.applyDeviceSettings(selectedDevice.MACAddress) && success)
             {
                 success = true;
             }
@@ -289,6 +290,7 @@ namespace WiFiSensorCloudAPITest
 
             if (Tab_DeviceSummary.IsSelected && selectedDevice != null)
             {
+                selectedDevice = selectedLocation.devices.FirstOrDefault(d => d.GUID == selectedDevice.GUID) ?? selectedDevice;
                 showSelectedDeviceInfo();
             }
         }
@@ -321,14 +323,15 @@ namespace WiFiSensorCloudAPITest
         public object Convert(object value, Type targetType, object parameter,
                               System.Globalization.CultureInfo culture)
         {
-            return ((float)value).ToString();
+            return ((float)value).ToString(culture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
                                   System.Globalization.CultureInfo culture)
         {
             var stringValue = value as string;
-            return Single.Parse(stringValue); // throw exceptions if the format is wrong!
+            float result;
+            return Single.TryParse(stringValue, System.Globalization.NumberStyles.Float, culture, out result) ? (object)result : DependencyProperty.UnsetValue; // no value if the format is wrong
         }
     }
 }// project namespace

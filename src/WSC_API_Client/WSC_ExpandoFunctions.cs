@@ -62,6 +62,8 @@ namespace ExpandoExtensions {
          {
             if (kvp.Value is ExpandoObject)  {
 				outStrList.Add(string.Format("\"{0}\": {1}", kvp.Key, ToJson((ExpandoObject)kvp.Value)));
+            } else if (kvp.Value is List<object>)  {
+				outStrList.Add(string.Format("\"{0}\": [{1}]", kvp.Key, string.Join(",", ((List<object>)kvp.Value).ConvertAll(o => o is ExpandoObject ? ToJson((ExpandoObject)o) : ser.Serialize(o)))));
             } else {
 				outStrList.Add(string.Format("\"{0}\": {1}", kvp.Key, ser.Serialize(kvp.Value)));
             }

@@ -122,7 +122,7 @@ namespace WiFiSensorCloudAPITest
         {
             get 
             {
-                if (subLocations.Count > 0 && devices != null && devices.Count > 0)
+                if (subLocations != null && subLocations.Count > 0 && devices != null && devices.Count > 0)
                     return subLocations.Concat<WSC_Types>(devices);
                 else if (devices != null && devices.Count > 0)
                     return devices;

@@ -40,7 +40,7 @@ namespace RESTfulInterface{
 
 		    if ((method == "POST") && (!string.IsNullOrEmpty(postData))){
 				writeDebug(postData);
-	            var data = System.Text.Encoding.ASCII.GetBytes(postData);
+	            var data = System.Text.Encoding.UTF8.GetBytes(postData);
 	            request.ContentLength = data.Length;
 	            var stream = request.GetRequestStream();
 	            stream.Write(data, 0, data.Length);
