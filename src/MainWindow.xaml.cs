@@ -32,7 +32,7 @@ namespace WiFiSensorCloudAPITest
         WSC_Location selectedLocation;
         WSC_Device selectedDevice;
         List<WSC_AlarmSettings> alarmSettingsList;
-        DispatcherTimer timer1;
+        DispatcherTimer refreshTimer;
 
         public MainWindow()
         {
@@ -42,9 +42,9 @@ namespace WiFiSensorCloudAPITest
 
             InitializeComponent();
 
-            timer1 = new DispatcherTimer();
-            timer1.Tick += new EventHandler(timerTick);
-            timer1.Interval = new TimeSpan(0, 0, 10); // 10 seconds interval
+            refreshTimer = new DispatcherTimer();
+            refreshTimer.Tick += new EventHandler(timerTick);
+            refreshTimer.Interval = new TimeSpan(0, 0, 10); // 10 seconds interval
         }
 
         private void Login_Click(object sender, RoutedEventArgs e)
@@ -96,7 +96,7 @@ namespace WiFiSensorCloudAPITest
                     userLocations.devices = apiClient.getDevices(userLocations.GUID);
                 }
                 locationTree.ItemsSource = userLocations.Children;
-                timer1.Start(); // Start the trefresh timer
+                refreshTimer.Start(); // Start the refresh timer
             }
             else
             {
