@@ -52,7 +52,7 @@ namespace WiFiSensorCloudAPITest
             TextBlock_Status.Text = "Log-in process started";
             TextBlock_Status.Visibility = Visibility.Visible;
             DoEvents();
-            apiClient = new WSC_API((ConfigurationManager.AppSettings["apiServerAddress"]), TextBox_APIKey.Text);
+            apiClient = new WSC_API(ConfigurationManager.AppSettings["apiServerAddress"], TextBox_APIKey.Text);
             bool loginSucceeded = apiClient.login(username.Text, password.Password);
             if (loginSucceeded)
             {
@@ -108,7 +108,7 @@ namespace WiFiSensorCloudAPITest
         {
             if (e.NewValue is String)
             {
-                mainText.AppendText(((string)(e.NewValue)));
+                mainText.AppendText((string)e.NewValue);
             }
             else if (e.NewValue is WSC_Location)
             {
@@ -116,7 +116,7 @@ namespace WiFiSensorCloudAPITest
             }
             else if (e.NewValue is WSC_Device)
             {
-                selectedDevice = ((WSC_Device)(e.NewValue));
+                selectedDevice = (WSC_Device)e.NewValue;
                 showSelectedDeviceInfo();
                 Tab_DeviceSummary.IsSelected = true;
             }

@@ -256,11 +256,9 @@ namespace WiFiSensorCloudAPITest
             attrs.Add("userGUID", userGUID);
             attrs.Add("sensorGUID", sensorGUID);
             if(settings != null) attrs.Add(settings);
-             
-            string attrsString = attrs.ToString();
 
             // Send request
-            string result = restClient.Request("POST", resourceURL, attrsString);
+            string result = restClient.Request("POST", resourceURL, attrs.ToString());
             return JsonConvert.DeserializeObject<Boolean>(result);
         }
 
